@@ -37,9 +37,9 @@ namespace KNmWellatraBD {
             // Replaces com with a new channel, so the retry in the calling catch block goes over
             // the new session and not the dropped one.
             Set_Appserver(g_valueA, g_valueB);
-            // A login result of 1 is treated as failure and raised with the server's error text,
+            // A login result of 0 is a failed login: it is raised with the server's error text,
             // so the retried call never runs on a session that was not logged in again.
-            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
+            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 0)
                 throw new System.Runtime.InteropServices.COMException(g_Txterror);
         }
         object g_data_in, g_data_out;

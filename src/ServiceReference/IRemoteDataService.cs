@@ -18,6 +18,7 @@ namespace KNmWellatraBD.ServiceReference {
         object AS_DataRequest(string ProviderName, object[] Data);
         
         [System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKNmWellatraWCF/AS_GetProviderNames", ReplyAction="http://kactus/IKNmWellatraWCF/AS_GetProviderNamesResponse")]
+        [System.ServiceModel.ServiceKnownTypeAttribute(typeof(object[]))]
         object AS_GetProviderNames();
         
         [System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKNmWellatraWCF/AS_GetParams", ReplyAction="http://kactus/IKNmWellatraWCF/AS_GetParamsResponse")]
