@@ -81,11 +81,6 @@ namespace RemoteDataService {
             return Ejecutar(sql, valores, max, out cambiadas);
         }
 
-        // A single value is one value to bind, and null none.
-        static object[] Valores(object v) {
-            return v as object[] ?? (v == null ? new object[0] : new[] { v });
-        }
-
         static bool Igual(object a, object b) {
             return Convert.ToString(a) == Convert.ToString(b);
         }
@@ -140,7 +135,8 @@ namespace RemoteDataService {
 
         public void AS_Execute(string ProviderName, string CommandText, ref object Params, ref object OwnerData) {
             Verificar();
-            Parametros[ProviderName] = Valores(Params);
+            // A single value is one value to bind, and null none.
+            Parametros[ProviderName] = Params as object[] ?? (Params == null ? new object[0] : new[] { Params });
             Ejecutar(CommandText, Parametros[ProviderName]);
         }
 
