@@ -35,10 +35,12 @@ namespace KactusDiscovery {
     public class KnownTypesFormatter : IOperationBehavior, IClientMessageFormatter, IDispatchMessageFormatter {
         OperationDescription operation;
         ParameterInfo[] arguments;
+        bool returns;
 
         public KnownTypesFormatter(OperationDescription operation) {
             this.operation = operation;
             arguments = operation.SyncMethod.GetParameters();
+            returns = operation.SyncMethod.ReturnType != typeof(void);
         }
 
         public void AddBindingParameters(OperationDescription od, BindingParameterCollection parameters) {}
@@ -55,10 +57,10 @@ namespace KactusDiscovery {
         public object DeserializeReply(Message message, object[] parameters) {
             MessageDescription reply = operation.Messages[1];
             object[] values = Read(message, reply);
-            int first = values.Length - reply.Body.Parts.Count;
+            int first = returns ? 1 : 0;
             for (int i = 0; i < reply.Body.Parts.Count; i++)
                 parameters[Position(reply.Body.Parts[i])] = values[first + i];
-            return first == 1 ? values[0] : null;
+            return returns ? values[0] : null;
         }
 
         // On the service, the inputs alone come in and the outputs alone go out, each in order.
@@ -67,8 +69,7 @@ namespace KactusDiscovery {
         }
 
         public Message SerializeReply(MessageVersion version, object[] parameters, object result) {
-            MessageDescription reply = operation.Messages[1];
-            return Write(version, reply, Parts(reply).Count() > parameters.Length ? new[] { result }.Concat(parameters).ToArray() : parameters);
+            return Write(version, operation.Messages[1], returns ? new[] { result }.Concat(parameters).ToArray() : parameters);
         }
 
         int Position(MessagePartDescription part) {
