@@ -452,11 +452,13 @@ namespace KNmWellatraBD {
         
         /// <summary>
         /// The two values are kept so that InicializaServer can rebuild the channel later. Calling
-        /// this again replaces com without closing the earlier channel.
+        /// this again aborts the earlier channel before com is replaced, since after a dropped
+        /// session it can no longer be closed in the normal way.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB) {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (null != com) ((IClientChannel)com).Abort();
             com = (new ServiceWrapper<IRemoteDataService>(valueA, valueB)).Channel;
         }
 
