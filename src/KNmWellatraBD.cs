@@ -9,7 +9,7 @@ using KNmWellatraBD.ServiceReference;
 namespace KNmWellatraBD {
     [Guid("B92E51C4-1B95-4E4B-A1E2-CB102C62F865"), ComVisible(true)]
     public interface IKNmWellatra {
-         void Set_Appserver(string valueA, string valueB);
+         void Set_Appserver(string host, string port);
          int ProgramLogin(object p_data_in, out Object p_data_out, out string p_txtError);
          int Generic(Object pDataIN,out Object pDataOUT);
          DateTime BuscarFechaServidor();
@@ -36,14 +36,14 @@ namespace KNmWellatraBD {
         private void InicializaServer() {
             // Replaces com with a new channel, so the retry in the calling catch block goes over
             // the new session and not the dropped one.
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             // A login result of 0 is a failed login: it is raised with the server's error text,
             // so the retried call never runs on a session that was not logged in again.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 0)
                 throw new System.Runtime.InteropServices.COMException(g_Txterror);
         }
         object g_data_in, g_data_out;
-        string g_Txterror, g_valueA, g_valueB;
+        string g_Txterror, g_host, g_port;
     #region IAppServer Members
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData) {
             try {
@@ -451,15 +451,15 @@ namespace KNmWellatraBD {
         }
         
         /// <summary>
-        /// The two values are kept so that InicializaServer can rebuild the channel later. Calling
+        /// The host and port are kept so that InicializaServer can rebuild the channel later. Calling
         /// this again aborts the earlier channel before com is replaced, since after a dropped
         /// session it can no longer be closed in the normal way.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB) {
-            g_valueA = valueA;
-            g_valueB = valueB;
+        public void Set_Appserver(string host, string port) {
+            g_host = host;
+            g_port = port;
             if (null != com) ((IClientChannel)com).Abort();
-            com = (new ServiceWrapper<IRemoteDataService>(valueA, valueB)).Channel;
+            com = (new ServiceWrapper<IRemoteDataService>(host, port)).Channel;
         }
 
         /// <summary>
