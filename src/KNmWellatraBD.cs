@@ -51,7 +51,7 @@ namespace KNmWellatraBD {
 
                 // A null result becomes DBNull.Value so the COM caller gets an empty variant
                 // rather than nothing.
-                return ret == null ? ret = DBNull.Value : ret;
+                return ret == null ? DBNull.Value : ret;
             }
             catch (System.ServiceModel.FaultException ex) {
                 throw new System.Runtime.InteropServices.COMException(ex.Message);
@@ -62,13 +62,13 @@ namespace KNmWellatraBD {
                 // exception leaves this catch block without being wrapped as a COMException.
                 InicializaServer();
                 object ret = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return ret == null ? ret = DBNull.Value : ret;
+                return ret == null ? DBNull.Value : ret;
             }
             //Caso que supere el tiempo maximo de espera
             catch (System.TimeoutException) {
                 InicializaServer();
                 object ret = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return ret == null ? ret = DBNull.Value : ret;
+                return ret == null ? DBNull.Value : ret;
 
             }
             catch (Exception ex) {
@@ -311,8 +311,7 @@ namespace KNmWellatraBD {
 
         public DateTime BuscarFechaServidor() {
             try {
-                DateTime v = com.BuscarFechaServidor();
-                return v;
+                return com.BuscarFechaServidor();
 
             } catch (System.ServiceModel.FaultException ex) {
                 throw new System.Runtime.InteropServices.COMException(ex.Message);
@@ -369,8 +368,7 @@ namespace KNmWellatraBD {
         public int GenerarRMT(Object pDataIN) {
             try {
                 object[] Datos = (object[])pDataIN;
-                int k = com.GenerarRMT(Datos);
-                return k;
+                return com.GenerarRMT(Datos);
 
             } catch (System.ServiceModel.FaultException ex) {
                 throw new System.Runtime.InteropServices.COMException(ex.Message);
