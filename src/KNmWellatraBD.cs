@@ -1,5 +1,4 @@
 using System;
-using System.ComponentModel.Design;
 using System.ServiceModel;
 using System.Runtime.InteropServices;
 using Midas;
@@ -86,7 +85,7 @@ namespace KNmWellatraBD {
             object[] Ins;
             // A single value that is not already an array is wrapped in a one-element array; for
             // example, Params = 5 is sent as { 5 }.
-            if (Params is object[] && !(Params is DBNull)) Ins = (object[])Params;
+            if (Params is object[]) Ins = (object[])Params;
             else {
                 Ins = new object[1];
                 Ins[0] = Params;
